@@ -1,0 +1,93 @@
+/**
+ * The example host: stands in for the Unity player (makes the scene, runs a frame after each
+ * line) and for the phone app (sends the typed messages). One command a line from standard input.
+ */
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using almevel;
+
+public class Scene {
+	public GameObject Viewer;
+	public Controller Controller;
+
+	public Scene () {
+		Player.Reset ();
+		Screen.width = 1080;
+		Screen.height = 1920;
+		Camera camera = new GameObject ("Main Camera").AddComponent<Camera> ();
+		camera.transform.position = new Vector3 (0, 0, -10);
+		camera.fieldOfView = 60;
+		GameObject canvas = new GameObject ("Canvas");
+		canvas.AddComponent<Canvas> ();
+		canvas.AddComponent<GraphicRaycaster> ();
+		Image bg = UI<Image> (canvas, "Background", 540, 960);
+		bg.sprite = new Sprite { texture = new Texture2D (1000, 500) };
+		Text text = UI<Text> (canvas, "Text", 540, 1820);
+		text.rectTransform.sizeDelta = new Vector2 (1080, 200);
+		new GameObject ("EventSystem").AddComponent<EventSystem> ();
+		Viewer = new GameObject ("Viewer");
+		Controller = Viewer.AddComponent<Controller> ();
+		Controller.Text = text;
+		Controller.BgImage = bg;
+		Viewer.AddComponent<AlmeVel> ().GRUI = canvas.GetComponent<Canvas> ();
+		Run ("");
+	}
+
+	static T UI<T> (GameObject canvas, string name, float x, float y) where T : Component, new () {
+		GameObject g = new GameObject (name);
+		g.transform.parent = canvas.transform;
+		g.transform.position = new Vector3 (x, y, 0);
+		return g.AddComponent<T> ();
+	}
+
+	/** runs one command, then one frame of 0.1 s, and prints the state line */
+	public void Run (string line) {
+		Log (() => Dispatch (line.Split (' '), line.IndexOf (' ') < 0 ? "" : line.Substring (line.IndexOf (' ') + 1)));
+		Log (() => Player.Frame (0.1f));
+		GameObject m = Controller.TargetObject;
+		Console.WriteLine ("text=\"" + Controller.Text.text.Replace ("\n", "\\n") + "\" bg=" + Controller.BgImage.rectTransform.sizeDelta
+			+ " model=" + (m ? m.name + " pos=" + m.transform.position + " rot=" + m.transform.rotation + " scale=" + m.transform.localScale : "none"));
+	}
+
+	/** prints an exception as Unity logs it, and goes on */
+	static void Log (Action action) {
+		try {
+			action ();
+		} catch (Exception e) {
+			Console.WriteLine (e.GetType ().Name + ": " + e.Message);
+		}
+	}
+
+	void Dispatch (string[] a, string rest) {
+		switch (a [0]) {
+		case "IsAllowModelResponseGesture":
+		case "IsAllowTapModel":
+		case "SetTopHeight":
+		case "SetBottomHeight":
+		case "SetTargetModelName":
+		case "SetTargetModelPath":
+		case "ShowModel":
+			Viewer.SendMessage (a [0], rest);
+			break;
+		case "screen":
+			Screen.width = int.Parse (a [1]);
+			Screen.height = int.Parse (a [2]);
+			break;
+		case "":
+			break;
+		default:
+			Console.WriteLine ("unknown command: " + a [0]);
+			break;
+		}
+	}
+
+	public static void Main () {
+		Scene scene = new Scene ();
+		string line;
+		while ((line = Console.ReadLine ()) != null) {
+			scene.Run (line);
+		}
+	}
+}
