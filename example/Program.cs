@@ -3,6 +3,7 @@
  * line) and for the phone app (sends the typed messages). One command a line from standard input.
  */
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -16,6 +17,10 @@ public class Scene {
 		Player.Reset ();
 		Screen.width = 1080;
 		Screen.height = 1920;
+		Application.platform = RuntimePlatform.Android;
+		Input.touches = new Touch [0];
+		Input.mousePosition = Vector3.zero;
+		new AndroidJavaClass ("com.unity3d.player.UnityPlayer").SetStatic ("currentActivity", new App ());
 		Camera camera = new GameObject ("Main Camera").AddComponent<Camera> ();
 		camera.transform.position = new Vector3 (0, 0, -10);
 		camera.fieldOfView = 60;
@@ -71,6 +76,31 @@ public class Scene {
 		case "ShowModel":
 			Viewer.SendMessage (a [0], rest);
 			break;
+		case "platform":
+			Application.platform = Enum.Parse<RuntimePlatform> (a [1]);
+			break;
+		case "touch":
+			Input.touches = new Touch [(a.Length - 1) / 2];
+			for (int i = 0; i < Input.touchCount; ++i) {
+				Input.touches [i].position = new Vector2 (F (a [2 * i + 1]), F (a [2 * i + 2]));
+			}
+			break;
+		case "mouse":
+			Input.mousePosition = new Vector3 (F (a [1]), F (a [2]), 0);
+			break;
+		case "OnTap":
+			Vector2 p = Input.touchCount > 0 ? Input.touches [0].position : new Vector2 (Input.mousePosition.x, Input.mousePosition.y);
+			Viewer.SendMessage (a [0], new TapGesture { Selection = Pick (Controller.TargetObject, p) });
+			break;
+		case "OnDrag":
+			Viewer.SendMessage (a [0], new DragGesture { Phase = Phase (a [1]), Fingers = new [] { new Finger { Index = int.Parse (a [2]) } }, DeltaMove = a.Length > 3 ? new Vector2 (F (a [3]), F (a [4])) : Vector2.zero });
+			break;
+		case "OnTwoFingerDrag":
+			Viewer.SendMessage (a [0], new DragGesture { Phase = Phase (a [1]) });
+			break;
+		case "OnPinch":
+			Viewer.SendMessage (a [0], new PinchGesture { Phase = Phase (a [1]), Delta = a.Length > 2 ? F (a [2]) : 0 });
+			break;
 		case "screen":
 			Screen.width = int.Parse (a [1]);
 			Screen.height = int.Parse (a [2]);
@@ -80,6 +110,39 @@ public class Scene {
 		default:
 			Console.WriteLine ("unknown command: " + a [0]);
 			break;
+		}
+	}
+
+	static float F (string s) {
+		return float.Parse (s, CultureInfo.InvariantCulture);
+	}
+
+	static ContinuousGesturePhase Phase (string s) {
+		return Enum.Parse<ContinuousGesturePhase> (s);
+	}
+
+	/** what FingerGestures selects: the model's object with a MeshCollider whose renderer's screen rectangle holds p */
+	static GameObject Pick (GameObject o, Vector2 p) {
+		if (o && o.GetComponent<MeshCollider> () && AlmeVel.boundsToScreenRect (o.GetComponent<MeshRenderer> ().bounds).Contains (p)) {
+			return o;
+		}
+		for (int i = 0; o && i < o.transform.childCount; ++i) {
+			GameObject hit = Pick (o.transform.GetChild (i).gameObject, p);
+			if (hit) {
+				return hit;
+			}
+		}
+		return null;
+	}
+
+	/** the phone app's activity, called by the viewer's tap reports */
+	class App : AndroidJavaObject {
+		public void WhenClickedModel () {
+			Console.WriteLine ("activity: WhenClickedModel");
+		}
+
+		public void WhenClickedBlank () {
+			Console.WriteLine ("activity: WhenClickedBlank");
 		}
 	}
 

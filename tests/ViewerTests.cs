@@ -16,10 +16,13 @@ public class ViewerTests {
 		scene = new Scene ();
 	}
 
-	void Run (params string[] lines) {
+	/** what the lines print */
+	string Run (params string[] lines) {
+		output.GetStringBuilder ().Clear ();
 		foreach (string line in lines) {
 			scene.Run (line);
 		}
+		return output.ToString ();
 	}
 
 	void Show (string name, string path = null) {
@@ -28,6 +31,10 @@ public class ViewerTests {
 
 	GameObject Model {
 		get { return scene.Controller.TargetObject; }
+	}
+
+	string Position {
+		get { return Model.transform.position.ToString (); }
 	}
 
 	[Fact]
@@ -75,5 +82,78 @@ public class ViewerTests {
 		Assert.False (Model);
 		Assert.StartsWith ("SetTargetModel -> 获取模型失败：", scene.Controller.Text.text);
 		Assert.EndsWith ("\n" + Application.persistentDataPath + "\nFalse", scene.Controller.Text.text);
+	}
+
+	[Fact]
+	public void GestureSwitchLetsGesturesActOnTheModel () {
+		Show ("Robot");
+		Run ("OnPinch Updated 5");
+		Assert.Equal (1, Model.transform.localScale.x);
+		Run ("IsAllowModelResponseGesture 1", "IsAllowModelResponseGesture yes", "OnPinch Updated 5");
+		Assert.Equal (1.5f, Model.transform.localScale.x, 4);
+		Run ("IsAllowModelResponseGesture 0", "OnPinch Updated 5");
+		Assert.Equal (1.5f, Model.transform.localScale.x, 4);
+	}
+
+	[Fact]
+	public void TapsAreReportedToTheAppOnAndroidOnly () {
+		Assert.DoesNotContain ("activity", Run ("IsAllowModelResponseGesture 1", "IsAllowTapModel 1", "OnTap"));
+		Show ("Robot");
+		Assert.Contains ("activity: WhenClickedModel", Run ("mouse 540 960", "OnTap"));
+		Assert.Equal ("===> 点击到模型 Robot(Clone)", scene.Controller.Text.text);
+		Assert.Contains ("activity: WhenClickedBlank", Run ("mouse 100 100", "OnTap"));
+		Assert.Equal ("===> 点击到空白 ", scene.Controller.Text.text);
+		Assert.DoesNotContain ("activity", Run ("IsAllowTapModel 0", "mouse 540 960", "OnTap"));
+		Assert.Equal ("===> 点击到空白 ", scene.Controller.Text.text);
+		Assert.DoesNotContain ("activity", Run ("IsAllowTapModel 1", "platform IPhonePlayer", "OnTap"));
+		Assert.Equal ("===> 点击到模型 Robot(Clone)", scene.Controller.Text.text);
+	}
+
+	[Fact]
+	public void GesturesInAReservedBandDoNothing () {
+		Show ("Robot");
+		Run ("IsAllowModelResponseGesture 1", "SetTopHeight 200", "SetBottomHeight 100", "touch 540 960 540 1800", "OnPinch Updated 5", "touch 540 50", "OnPinch Updated 5");
+		Assert.Equal (1, Model.transform.localScale.x);
+		Run ("touch", "mouse 540 1800", "OnPinch Updated 5");
+		Assert.Equal (1, Model.transform.localScale.x);
+		Assert.Contains ("FormatException", Run ("SetTopHeight -5", "SetBottomHeight high", "OnPinch Updated 5"));
+		Assert.Equal (1.5f, Model.transform.localScale.x, 4);
+	}
+
+	[Fact]
+	public void OneFingerDragTurnsTheModelAroundItsPivot () {
+		Show ("Robot");
+		Run ("IsAllowModelResponseGesture 1", "OnDrag Updated 0 -90 0");
+		Assert.Equal ("(-0.07, 0.00, 0.93)", Position);
+		Assert.Equal ("(0.00, 0.71, 0.00, 0.71)", Model.transform.rotation.ToString ());
+		Run ("OnDrag Updated 0 90 90");
+		Assert.Equal ("(0.71, 0.00, 0.00, 0.71)", Model.transform.rotation.ToString ());
+	}
+
+	[Fact]
+	public void MouseDragMovesTheModelOnWindows () {
+		Show ("Robot");
+		Run ("IsAllowModelResponseGesture 1", "platform WindowsPlayer", "mouse 540 960", "OnDrag Started 1", "mouse 640 960", "OnDrag Updated 1");
+		Assert.Equal ("(0.63, 0.00, 0.00)", Position);
+		Run ("OnDrag Ended 1", "mouse 740 960", "OnDrag Updated 1");
+		Assert.Equal ("(0.63, 0.00, 0.00)", Position);
+	}
+
+	[Fact]
+	public void TwoFingerDragMovesTheModelOnPhones () {
+		Show ("Robot");
+		Run ("IsAllowModelResponseGesture 1", "touch 540 960 600 900", "OnTwoFingerDrag Started", "touch 540 1060", "OnTwoFingerDrag Updated");
+		Assert.Equal ("(0.00, 0.63, 0.00)", Position);
+		Run ("OnTwoFingerDrag Ended", "touch 540 1160", "OnTwoFingerDrag Updated");
+		Assert.Equal ("(0.00, 0.63, 0.00)", Position);
+	}
+
+	[Fact]
+	public void PinchScalesTheModelAndEndingItFindsThePivotAgain () {
+		Show ("Robot");
+		Run ("IsAllowModelResponseGesture 1", "OnPinch Updated -50");
+		Assert.Equal (0.3f, Model.transform.localScale.z, 4);
+		Run ("OnPinch Updated 2", "OnPinch Ended", "OnDrag Updated 0 -90 0");
+		Assert.Equal ("(-0.02, 0.00, 0.48)", Position);
 	}
 }
