@@ -53,7 +53,8 @@ public class Scene {
 		Log (() => Player.Frame (0.1f));
 		GameObject m = Controller.TargetObject;
 		Console.WriteLine ("text=\"" + Controller.Text.text.Replace ("\n", "\\n") + "\" bg=" + Controller.BgImage.rectTransform.sizeDelta
-			+ " model=" + (m ? m.name + " pos=" + m.transform.position + " rot=" + m.transform.rotation + " scale=" + m.transform.localScale : "none"));
+			+ " model=" + (m ? m.name + " pos=" + m.transform.position + " rot=" + m.transform.rotation + " scale=" + m.transform.localScale : "none")
+			+ " onUI=" + AlmeVel.Instance.IsOnUI);
 	}
 
 	/** prints an exception as Unity logs it, and goes on */
@@ -100,6 +101,28 @@ public class Scene {
 			break;
 		case "OnPinch":
 			Viewer.SendMessage (a [0], new PinchGesture { Phase = Phase (a [1]), Delta = a.Length > 2 ? F (a [2]) : 0 });
+			break;
+		case "LoadWWW":
+			AlmeVel.LoadWWW (rest, www => Console.WriteLine ("LoadWWW: " + (www.error ?? "ok")));
+			break;
+		case "LoadAssetBundleAsync":
+			AlmeVel.LoadAssetBundleAsync (a [1], a [2], asset => Console.WriteLine ("LoadAssetBundleAsync: " + (asset ? asset.name : "null")));
+			break;
+		case "LoadResourcesAsync":
+			AlmeVel.LoadResourcesAsync<GameObject> (rest, (progress, asset, request) => Console.WriteLine ("LoadResourcesAsync: " + progress + " " + (asset ? asset.name : "null")));
+			break;
+		case "Each":
+			AlmeVel.Each (Controller.TargetObject, a [1] == "1", each => {
+				MeshRenderer mr = each.item.GetComponent<MeshRenderer> ();
+				Console.WriteLine ("Each: " + each.item.name + (mr ? " " + mr.materials [0].shader.name + " " + mr.shadowCastingMode + " " + (bool) each.item.GetComponent<MeshCollider> () : ""));
+			});
+			break;
+		case "objectToScreenRect":
+			Console.WriteLine ("objectToScreenRect: " + AlmeVel.objectToScreenRect (Controller.TargetObject));
+			break;
+		case "executeCommandWhen":
+			int frame = Time.frameCount;
+			AlmeVel.Instance.executeCommandWhen (F (a [1]), () => Console.WriteLine ("executeCommandWhen: " + (Time.frameCount - frame) + " frames after"));
 			break;
 		case "screen":
 			Screen.width = int.Parse (a [1]);

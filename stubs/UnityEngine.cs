@@ -413,6 +413,10 @@ namespace UnityEngine {
 			get { return new Vector2 (x + width / 2, y + height / 2); }
 		}
 
+		public static Rect MinMaxRect (float xmin, float ymin, float xmax, float ymax) {
+			return new Rect (xmin, ymin, xmax - xmin, ymax - ymin);
+		}
+
 		public bool Contains (Vector2 p) {
 			return p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
 		}
@@ -450,6 +454,14 @@ namespace UnityEngine {
 	public static class Mathf {
 		public static float Abs (float f) {
 			return Math.Abs (f);
+		}
+
+		public static float Min (float a, float b) {
+			return Math.Min (a, b);
+		}
+
+		public static float Max (float a, float b) {
+			return Math.Max (a, b);
 		}
 	}
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using almevel;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +29,11 @@ public class ViewerTests {
 
 	void Show (string name, string path = null) {
 		Run ("SetTargetModelName " + name, "SetTargetModelPath " + (path ?? Bundle), "ShowModel");
+	}
+
+	/** the lines that the call's command prints */
+	string[] Said (string command, params string[] lines) {
+		return Run (lines).Split ('\n').Where (l => l.StartsWith (command + ": ")).Select (l => l.Substring (command.Length + 2)).ToArray ();
 	}
 
 	GameObject Model {
@@ -155,5 +162,52 @@ public class ViewerTests {
 		Assert.Equal (0.3f, Model.transform.localScale.z, 4);
 		Run ("OnPinch Updated 2", "OnPinch Ended", "OnDrag Updated 0 -90 0");
 		Assert.Equal ("(-0.02, 0.00, 0.48)", Position);
+	}
+
+	[Fact]
+	public void UiCheckCountsATouchOnTheTextOverTheBackground () {
+		Run ("touch 540 1800");
+		Assert.True (AlmeVel.Instance.IsOnUI);
+		Run ("touch 540 960");
+		Assert.False (AlmeVel.Instance.IsOnUI);
+		Run ("touch 540 1800", "touch");
+		Assert.False (AlmeVel.Instance.IsOnUI);
+	}
+
+	[Fact]
+	public void LoadResourcesAsyncReportsProgressThenTheAsset () {
+		Directory.SetCurrentDirectory (AppContext.BaseDirectory);
+		Assert.Equal (new [] { "0 null", "1 Robot" }, Said ("LoadResourcesAsync", "LoadResourcesAsync Robot", "", ""));
+		Assert.Equal (new [] { "0 null", "1 null" }, Said ("LoadResourcesAsync", "LoadResourcesAsync Missing", "", ""));
+	}
+
+	[Fact]
+	public void LoadAssetBundleAsyncGivesTheNamedAsset () {
+		Assert.Equal (new [] { "Cube", "null", "null" }, Said ("LoadAssetBundleAsync", "LoadAssetBundleAsync " + Bundle + " Cube", "LoadAssetBundleAsync " + Bundle + " Tree", "LoadAssetBundleAsync missing.bundle Cube"));
+	}
+
+	[Fact]
+	public void LoadWWWGivesTheFileOrItsError () {
+		Assert.Equal ("ok", Assert.Single (Said ("LoadWWW", "LoadWWW file://" + Bundle)));
+		Assert.Contains ("missing.bundle", Assert.Single (Said ("LoadWWW", "LoadWWW missing.bundle")));
+	}
+
+	[Fact]
+	public void EachVisitsAllDescendantsOrTheChildren () {
+		Show ("Robot");
+		Assert.Equal (new [] { "Body Standard Off True", "Head Standard Off True", "Eye Standard Off True", "Arm Standard Off True" }, Said ("Each", "Each 1"));
+		Assert.Equal (new [] { "Body", "Head", "Arm" }, Said ("Each", "Each 0").Select (l => l.Split (' ') [0]));
+	}
+
+	[Fact]
+	public void ObjectToScreenRectHoldsEveryRenderersRectangle () {
+		Show ("Robot");
+		Assert.Equal ("(x:373.72, y:793.72, width:468.60, height:498.83)", Assert.Single (Said ("objectToScreenRect", "objectToScreenRect")));
+		Assert.Equal (15, AlmeVel.Instance.ScreenzToWorldz (Camera.main, 5));
+	}
+
+	[Fact]
+	public void ExecuteCommandWhenWaitsForTheFrameEndOrTheSeconds () {
+		Assert.Equal (new [] { "1 frames after", "3 frames after" }, Said ("executeCommandWhen", "executeCommandWhen -1", "executeCommandWhen 0.25", "", "", ""));
 	}
 }
