@@ -27,7 +27,7 @@ public class Scene {
 		GameObject canvas = new GameObject ("Canvas");
 		canvas.AddComponent<Canvas> ();
 		canvas.AddComponent<GraphicRaycaster> ();
-		Image bg = UI<Image> (canvas, "Background", 540, 960);
+		Image bg = UI<Image> (new GameObject ("Background Canvas"), "Background", 540, 960);
 		bg.sprite = new Sprite { texture = new Texture2D (1000, 500) };
 		Text text = UI<Text> (canvas, "Text", 540, 1820);
 		text.rectTransform.sizeDelta = new Vector2 (1080, 200);

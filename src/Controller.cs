@@ -142,7 +142,9 @@ public class Controller : MonoBehaviour {
 	 */
 	private void layout () {
 
-		targetModelList = new List<GameObject> ();
+		if (targetModelList == null) {
+			targetModelList = new List<GameObject> ();
+		}
 
 
 		// 主界面大小设置
@@ -219,6 +221,14 @@ public class Controller : MonoBehaviour {
 			if (www.error == null) {
 
 				find = www.assetBundle.LoadAsset<GameObject> (name);
+				www.assetBundle.Unload (false);
+				www.Dispose ();
+
+				if (find == null) {
+					Text.text = "SetTargetModel -> 获取模型失败：" + name;
+					yield break;
+				}
+
 				// The name is set so the cache lookup by name finds this prefab again.
 				find.name = name;
 
@@ -231,6 +241,7 @@ public class Controller : MonoBehaviour {
 				Text.text = "SetTargetModel -> 获取模型失败：" + www.error + "\n" + Application.persistentDataPath;
 				Text.text = Text.text + "\n" + System.IO.File.Exists (path);
 				Debug.Log ("SetTargetModel -> 获取模型失败：" + www.error  +  "\n "  +  path);
+				www.Dispose ();
 			}
 
 		} else {
@@ -431,6 +442,8 @@ public class Controller : MonoBehaviour {
 				AndroidJavaClass jc = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
 				AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject> ("currentActivity");
 				jo.Call ("WhenClickedModel");
+				jo.Dispose ();
+				jc.Dispose ();
 			}
 
 		} else {
@@ -446,6 +459,8 @@ public class Controller : MonoBehaviour {
 				AndroidJavaClass jc = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
 				AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject> ("currentActivity");
 				jo.Call ("WhenClickedBlank");
+				jo.Dispose ();
+				jc.Dispose ();
 			}
 		}
 	}

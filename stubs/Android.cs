@@ -6,7 +6,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 
-	public class AndroidJavaObject {
+	public class AndroidJavaObject : System.IDisposable {
+		/** no Java reference to release here */
+		public void Dispose () {
+		}
+
 		public void Call (string methodName, params object[] args) {
 			GetType ().GetMethod (methodName).Invoke (this, args);
 		}

@@ -153,6 +153,7 @@ namespace UnityEngine {
 		public static void Reset () {
 			behaviours.Clear ();
 			routines.Clear ();
+			AssetBundle.loaded.Clear ();
 		}
 
 		public static void Frame (float step) {
@@ -565,19 +566,31 @@ namespace UnityEngine {
 	/** reads the file at a plain path or a file:// URL at once */
 	public class WWW {
 		public string error;
+		string path;
 		byte[] bytes;
 		AssetBundle bundle;
 
 		public WWW (string url) {
 			try {
-				bytes = File.ReadAllBytes (url.StartsWith ("file://") ? new Uri (url).LocalPath : url);
+				path = Path.GetFullPath (url.StartsWith ("file://") ? new Uri (url).LocalPath : url);
+				bytes = File.ReadAllBytes (path);
 			} catch (Exception e) {
 				error = e.Message;
 			}
 		}
 
+		/** null while a bundle of the same file is loaded and not unloaded, as in Unity */
 		public AssetBundle assetBundle {
-			get { return bundle ?? (bundle = new AssetBundle (System.Text.Encoding.UTF8.GetString (bytes))); }
+			get {
+				if (bundle == null && AssetBundle.loaded.Add (path)) {
+					bundle = new AssetBundle (System.Text.Encoding.UTF8.GetString (bytes)) { path = path };
+				}
+				return bundle;
+			}
+		}
+
+		public void Dispose () {
+			bytes = null;
 		}
 	}
 
@@ -587,6 +600,8 @@ namespace UnityEngine {
 	 * w h d give a MeshRenderer with a box of that size and one material of the named shader.
 	 */
 	public class AssetBundle : Object {
+		internal static HashSet<string> loaded = new HashSet<string> ();
+		internal string path;
 		internal List<GameObject> roots = new List<GameObject> ();
 
 		internal AssetBundle (string text) {
@@ -624,6 +639,11 @@ namespace UnityEngine {
 
 		public T LoadAsset<T> (string name) where T : Object {
 			return LoadAsset (name) as T;
+		}
+
+		/** lets its file load again; the objects loaded from it stay (the scripts pass false) */
+		public void Unload (bool unloadAllLoadedObjects) {
+			loaded.Remove (path);
 		}
 	}
 

@@ -77,7 +77,7 @@ public class ViewerTests {
 		Assert.Equal ("Cube(Clone)", Model.name);
 		Assert.True (Model.GetComponent<MeshCollider> ());
 		File.Delete (copy);
-		Run ("SetTargetModelName Robot", "ShowModel");
+		Run ("screen 1080 1900", "SetTargetModelName Robot", "ShowModel");
 		Assert.Equal ("Robot(Clone)", Model.name);
 	}
 
@@ -165,7 +165,7 @@ public class ViewerTests {
 	}
 
 	[Fact]
-	public void UiCheckCountsATouchOnTheTextOverTheBackground () {
+	public void UiCheckCountsATouchOnTheText () {
 		Run ("touch 540 1800");
 		Assert.True (AlmeVel.Instance.IsOnUI);
 		Run ("touch 540 960");
@@ -179,6 +179,8 @@ public class ViewerTests {
 		Directory.SetCurrentDirectory (AppContext.BaseDirectory);
 		Assert.Equal (new [] { "0 null", "1 Robot" }, Said ("LoadResourcesAsync", "LoadResourcesAsync Robot", "", ""));
 		Assert.Equal (new [] { "0 null", "1 null" }, Said ("LoadResourcesAsync", "LoadResourcesAsync Missing", "", ""));
+		AlmeVel.LoadResourcesAsync<GameObject> ("Robot", (progress, asset, request) => AlmeVel.LoadResourcesAsync<GameObject> ("Missing", null));
+		Assert.DoesNotContain ("Exception", Run ("", "", ""));
 	}
 
 	[Fact]
@@ -197,6 +199,10 @@ public class ViewerTests {
 		Show ("Robot");
 		Assert.Equal (new [] { "Body Standard Off True", "Head Standard Off True", "Eye Standard Off True", "Arm Standard Off True" }, Said ("Each", "Each 1"));
 		Assert.Equal (new [] { "Body", "Head", "Arm" }, Said ("Each", "Each 0").Select (l => l.Split (' ') [0]));
+		AlmeVel.Each (Model, true, each => each.isStop = true);
+		int found = 0;
+		AlmeVel.Each (Model, true, each => found = each.findedCount);
+		Assert.Equal (4, found);
 	}
 
 	[Fact]

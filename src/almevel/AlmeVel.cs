@@ -77,9 +77,9 @@ namespace almevel {
 
 				hitUIResultList = results;
 
-				// More than one hit counts as on UI; hitUIResultList keeps the results of the last
-				// touch checked.
-				if (results.Count > 1) {
+				// Any hit counts as on UI; hitUIResultList keeps the results of the last touch
+				// checked.
+				if (results.Count > 0) {
 					result = true;
 					break;
 				}
@@ -142,6 +142,7 @@ namespace almevel {
 			if (www.error == null) {
 
 				Object resource = www.assetBundle.LoadAsset (who);
+				www.assetBundle.Unload (false);
 
 				if (callback != null) {
 					callback (resource);
@@ -154,6 +155,8 @@ namespace almevel {
 					callback (null);
 				}
 			}
+
+			www.Dispose ();
 		}
 
 
@@ -185,7 +188,7 @@ namespace almevel {
 
 			if (rrcbList.Count != 0) {
 
-				foreach (rrcb rrcb in rrcbList) {
+				foreach (rrcb rrcb in rrcbList.ToArray ()) {
 
 					if (rrcb.rr != null && ! rrcb.rr.isDone) {
 
@@ -202,8 +205,8 @@ namespace almevel {
 						if (rrcb.cb != null) {
 							rrcb.cb (1, rrcb.rr.asset, null);
 						}
-						// Clearing rr marks the entry for removal after the loop, since the list
-						// cannot change during foreach.
+						// Clearing rr marks the entry for removal after the loop; the loop runs
+						// over a copy, so a callback may start another load.
 						rrcb.rr = null;
 						Debug.Log ("===> 异步加载资源 " + rrcb.name + " 完成！");
 					}
@@ -245,17 +248,13 @@ namespace almevel {
 			public bool isStop = false;
 			public int findedCount = 0;
 		}
-		/// <summary>
-		/// One shared result object is reused for all calls and recursion; once isStop is set it
-		/// stays set, so later Each calls return at once, and findedCount keeps counting across
-		/// calls.
-		/// </summary>
-		private static EachResult eachResult = null;
 
 		/**
 		 * 遍历子物体	isAll 	是否递归遍历所有子物体
+		 * eachResult: left out by callers; each call makes its own, which the recursion hands on, so
+		 * isStop ends that walk only and findedCount counts that call's items.
 		 */
-		public static void Each (GameObject target, bool isAll, Action_1<EachResult> action) {
+		public static void Each (GameObject target, bool isAll, Action_1<EachResult> action, EachResult eachResult = null) {
 
 			if (action == null || target == null) {
 				return;
@@ -288,7 +287,7 @@ namespace almevel {
 				// 遍历所有子物体
 				if (isAll) {
 
-					Each (child.gameObject, isAll, action);
+					Each (child.gameObject, isAll, action, eachResult);
 				}
 			}
 		}
