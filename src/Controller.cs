@@ -30,7 +30,7 @@ public class Controller : MonoBehaviour {
 	private float sw = 0;					// 游戏屏幕宽
 	private float sh = 0;					// 游戏屏幕高
 
-	private Vector3 CurrentRotatePos = new Vector3 (0, 0, 0);			// 相机坐标系内模型中心点
+	private Vector3 CurrentRotatePos = Vector3.zero;			// 相机坐标系内模型中心点
 	private Vector2 startPos = Vector2.zero;			// 拖动的起始点
 
 	public GameObject pinchObject;						// 空物体，用于双击缩放开始前的参照
@@ -333,7 +333,7 @@ public class Controller : MonoBehaviour {
 
 			// rect starts as all zeros, so the first renderer found seeds the bounds and the z
 			// range.
-			if (rect == new Rect (0, 0, 0, 0)) {
+			if (rect == Rect.zero) {
 				minz = obj.transform.position.z;
 				maxz = obj.transform.position.z;
 				rect = rectTemp;
@@ -353,7 +353,7 @@ public class Controller : MonoBehaviour {
 
 					Rect rectTemp = almevel.AlmeVel.boundsToScreenRect (er.item.GetComponent<MeshRenderer> ().bounds);
 
-					if (rect == new Rect (0, 0, 0, 0)) {
+					if (rect == Rect.zero) {
 						minz = er.item.transform.position.z;
 						maxz = er.item.transform.position.z;
 

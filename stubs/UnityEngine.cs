@@ -398,6 +398,10 @@ namespace UnityEngine {
 		public Rect (Vector2 position, Vector2 size) : this (position.x, position.y, size.x, size.y) {
 		}
 
+		public static Rect zero {
+			get { return new Rect (0, 0, 0, 0); }
+		}
+
 		public Vector2 position {
 			get { return new Vector2 (x, y); }
 		}

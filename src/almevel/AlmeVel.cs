@@ -315,12 +315,12 @@ namespace almevel {
 
 			findAllMeshRendererObjects (findTemp, obj);
 
-			Rect result = new Rect (0, 0, 0, 0);
+			Rect result = Rect.zero;
 
 			// 合并所有物体的屏幕矩形
 			foreach (GameObject item in findTemp) {
 				Rect rect = boundsToScreenRect (item.GetComponent<MeshRenderer> ().bounds);
-				result = result == new Rect (0, 0, 0, 0) ? rect : Rect.MinMaxRect (Mathf.Min (result.min.x, rect.min.x), Mathf.Min (result.min.y, rect.min.y), Mathf.Max (result.max.x, rect.max.x), Mathf.Max (result.max.y, rect.max.y));
+				result = result == Rect.zero ? rect : Rect.MinMaxRect (Mathf.Min (result.min.x, rect.min.x), Mathf.Min (result.min.y, rect.min.y), Mathf.Max (result.max.x, rect.max.x), Mathf.Max (result.max.y, rect.max.y));
 			}
 
 			return result;
